@@ -96,6 +96,29 @@ public partial class CugViewModel : DocObViewModel
 		}
 	}
 
+	// A PlugViewModel per plug of the native module
+	public unsafe void RefreshPlugs()
+	{
+		foreach (PlugViewModel p in this.Plugs_) {
+			p.Dispose();
+		}
+		this.Plugs_.Clear();
+		foreach (IntPtr plug in OtherModule.CDocOb_Plugs(this.docObject_)) {
+			this.Plugs_.Add(new PlugViewModel((IPlug*)plug));
+		}
+		GC.KeepAlive(this);
+	}
+
+	// A ParameterViewModel per parameter of the native module
+	public unsafe void RebuildParameterCache()
+	{
+		this.Parameters_ = new List<ParameterViewModel>();
+		foreach (IntPtr parameter in OtherModule.CDocOb_Parameters(this.docObject_)) {
+			this.Parameters_.Add(new ParameterViewModel((PatchParameter_base*)parameter));
+		}
+		GC.KeepAlive(this);
+	}
+
 	public void RefreshParameters()
 	{
 		if (this.Parameters_ is not null) {

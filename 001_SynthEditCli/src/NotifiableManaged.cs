@@ -41,6 +41,17 @@ public abstract partial class NotifiableManaged : IDisposable
 		}
 	}
 
+	// Leaves every notifier and frees the native helper
+	public unsafe void ReleaseNotifyHelper()
+	{
+		if (this.notifyHelper_ != null) {
+			OtherModule.NotifiableHelper_Destruct(this.notifyHelper_);
+			OtherModule.delete((void*)this.notifyHelper_, 40UL);
+			this.notifyHelper_ = null;
+		}
+		GC.KeepAlive(this);
+	}
+
 	// Call this from Dispose or from IDisposable defining classes
 	public void Dispose()
 	{

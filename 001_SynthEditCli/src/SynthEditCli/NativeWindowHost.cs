@@ -35,5 +35,30 @@ namespace SynthEditCli
         }
 
         unsafe private DrawingFrame* gmpiFrame = null;
+
+        private ApplicationViewModel applicationViewModel_;
+
+        public void Init(ApplicationViewModel applicationViewModel)
+        {
+            applicationViewModel_ = applicationViewModel;
+        }
+
+        // Opens the native module browser in a child window
+        unsafe protected override System.Runtime.InteropServices.HandleRef BuildWindowCore(System.Runtime.InteropServices.HandleRef hwndParent)
+        {
+            gmpiFrame = OtherModule.New<DrawingFrame>();
+            HWND__* hwnd = OtherModule.DrawingFrame_Open(gmpiFrame, (HWND__*)hwndParent.Handle);
+
+            GC.KeepAlive(this);
+            return new System.Runtime.InteropServices.HandleRef(this, (IntPtr)hwnd);
+        }
+
+        unsafe protected override void DestroyWindowCore(System.Runtime.InteropServices.HandleRef hwnd)
+        {
+            OtherModule.DrawingFrame_Close(gmpiFrame);
+            gmpiFrame = null;
+
+            GC.KeepAlive(this);
+        }
     };
 }

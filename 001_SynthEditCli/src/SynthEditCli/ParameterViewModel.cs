@@ -10,6 +10,117 @@ namespace SynthEditCli
     {
         unsafe PatchParameter_base* parameter_ = null;
 
+        unsafe public ParameterViewModel(PatchParameter_base* parameter)
+        {
+            parameter_ = parameter;
+            ParameterNotificationHelper = OtherModule.IPluginGuiHelper_Construct(OtherModule.New<IPluginGuiHelper>(), this);
+            OtherModule.PatchParameter_base_RegisterGui(parameter_, ParameterNotificationHelper);
+        }
+
+        unsafe public int Datatype()
+        {
+            int result = OtherModule.PatchParameter_base_getDataType(parameter_);
+
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        // Typed fields are stored as their bytes
+        unsafe private T GetField<T>(ParameterFieldType field) where T : unmanaged
+        {
+            T value = default;
+            OtherModule.PatchParameter_base_GetField(parameter_, field, &value, sizeof(T));
+
+            GC.KeepAlive(this);
+            return value;
+        }
+
+        unsafe private void SetField<T>(ParameterFieldType field, T value) where T : unmanaged
+        {
+            OtherModule.PatchParameter_base_SetField(parameter_, field, &value, sizeof(T));
+
+            GC.KeepAlive(this);
+        }
+
+        public double GetFieldDouble(ParameterFieldType field)
+        {
+            return GetField<double>(field);
+        }
+
+        public void SetFieldDouble(ParameterFieldType field, double value)
+        {
+            SetField(field, value);
+        }
+
+        public int GetFieldInt(ParameterFieldType field)
+        {
+            return GetField<int>(field);
+        }
+
+        public void SetFieldInt(ParameterFieldType field, int value)
+        {
+            SetField(field, value);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetFieldBool(ParameterFieldType field)
+        {
+            return GetField<bool>(field);
+        }
+
+        public void SetFieldBool(ParameterFieldType field, [MarshalAs(UnmanagedType.U1)] bool value)
+        {
+            SetField(field, value);
+        }
+
+        // Text fields are UTF-16
+        unsafe public string GetFieldString(ParameterFieldType field)
+        {
+            char[] text = new char[OtherModule.PatchParameter_base_GetField(parameter_, field, null, 0) / sizeof(char)];
+            fixed (char* p = text)
+            {
+                OtherModule.PatchParameter_base_GetField(parameter_, field, p, text.Length * sizeof(char));
+            }
+
+            GC.KeepAlive(this);
+            return new string(text);
+        }
+
+        unsafe public void SetFieldString(ParameterFieldType field, string value)
+        {
+            fixed (char* p = value)
+            {
+                OtherModule.PatchParameter_base_SetField(parameter_, field, p, value.Length * sizeof(char));
+            }
+
+            GC.KeepAlive(this);
+        }
+
+        public string Name
+        {
+            get { return GetFieldString(ParameterFieldType.eName); }
+        }
+
+        public bool Private
+        {
+            [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+            get { return GetFieldBool(ParameterFieldType.ePrivate); }
+        }
+
+        // Unregisters from the native parameter
+        unsafe public void ReleaseResources()
+        {
+            if (ParameterNotificationHelper != null)
+            {
+                OtherModule.PatchParameter_base_UnRegisterGui(parameter_, ParameterNotificationHelper);
+                OtherModule.IPluginGuiHelper_Delete(ParameterNotificationHelper);
+                ParameterNotificationHelper = null;
+            }
+            parameter_ = null;
+
+            GC.KeepAlive(this);
+        }
+
         unsafe public virtual int OnParamUpdateFromHost(int handle, ParameterFieldType field, int voice, void* data, int size)
         {
             string propertyName = null;

@@ -35,6 +35,56 @@ namespace SynthEditCli
 			}
 		}
 
+		unsafe public PlugViewModel(IPlug* plug)
+		{
+			this.plug_ = plug;
+			OtherModule.Notifier_AddNotifiable((Notifier*)plug, (Notifiable*)this.notifyHelper_);
+		}
+
+		// Lets go of the native plug (the notifier itself is left with the notify helper)
+		unsafe public void ReleasePlug()
+		{
+			this.plug_ = null;
+		}
+
+		unsafe public string Name {
+			get {
+				return OtherModule.IPlug_GetName(this.plug_);
+			}
+		}
+
+		unsafe public string DefaultValue {
+			get {
+				return OtherModule.IPlug_GetDefault(this.plug_);
+			}
+			set {
+				OtherModule.IPlug_SetDefault(this.plug_, value);
+			}
+		}
+
+		// The plug's enum list: items "name" or "name=id", comma separated, ids counting up from the last one given
+		unsafe public System.Collections.Generic.List<EnumValue> DefaultEnumList {
+			get {
+				var result = new System.Collections.Generic.List<EnumValue>();
+				string enumList = OtherModule.IPlug_GetEnumList(this.plug_);
+				int id = 0;
+				foreach (string item in enumList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) {
+					string[] parts = item.Split('=');
+					if (parts.Length > 1) {
+						id = int.Parse(parts[1]);
+					}
+					result.Add(new EnumValue { Name = parts[0].Trim(), Id = id++ });
+				}
+				return result;
+			}
+		}
+
+		unsafe public bool isVisibleInPropertiesPane {
+			get {
+				return OtherModule.IPlug_isVisibleInPropertiesPane(this.plug_);
+			}
+		}
+
 		unsafe public IPlug* NativePlug()
 		{
 			return this.plug_;
