@@ -6,7 +6,7 @@ using Xunit;
 
 public unsafe class ViewModelTests
 {
-	private static CDocOb* NewModule()
+	internal static CDocOb* NewModule()
 	{
 		return OtherModule.CDocOb_Construct(OtherModule.New<CDocOb>(), "SE Test", 1);
 	}
