@@ -36,11 +36,9 @@ namespace SynthEditCli
 
         unsafe private DrawingFrame* gmpiFrame = null;
 
-        private ApplicationViewModel applicationViewModel_;
-
+        // The stand-in's module browser renders nothing, so it needs nothing of the view model
         public void Init(ApplicationViewModel applicationViewModel)
         {
-            applicationViewModel_ = applicationViewModel;
         }
 
         // Opens the native module browser in a child window
