@@ -1,6 +1,7 @@
 // Stand-in for SynthEdit's native engine, which is not rebuilt here: the application (one
 // instance) and its bridge to the ApplicationViewModel. It keeps what the view model reads
-// back, and saves a document as plain XML (no real .se1 format). Registration always refuses.
+// back, and saves a document as plain XML (no real .se1 format). A module is described by the
+// XML in its .sem file in the modules folder. Registration always refuses.
 // The native UI (preferences, privacy policy, document properties, plugin export, undo,
 // clipboard, z-order, audio) has nothing to show here.
 using System;
@@ -36,6 +37,7 @@ public unsafe struct CSynthEditApp
 	public bool engineRunning_;
 	public bool snapEnabled_;
 	public bool quiet_;
+	public bool presetsChanged_; // the preset browser hears of it on the next OnTimer
 }
 
 public static unsafe partial class OtherModule
@@ -88,7 +90,7 @@ public static unsafe partial class OtherModule
 	}
 
 	// Replaces the open document with one holding these modules, and gives its container to the view model
-	private static void OpenDocument(CSynthEditApp* app, string fileName, string comment, bool playOnStartup, List<string> presets, IEnumerable<string> moduleIds)
+	private static void OpenDocument(CSynthEditApp* app, string fileName, string comment, bool playOnStartup, List<string> presets, IEnumerable<XElement> modules)
 	{
 		CSynthEditApp_DoFileClose(app);
 		SetManaged(ref app->fileName_, fileName);
@@ -97,33 +99,38 @@ public static unsafe partial class OtherModule
 		app->playOnStartup_ = playOnStartup;
 		app->currentPreset_ = 0;
 		app->container_ = CContainer_Construct(New<CContainer>());
-		foreach (string moduleId in moduleIds) {
-			CContainer_AddChild(app->container_, moduleId);
+		foreach (XElement module in modules) {
+			CContainer_AddChild(app->container_, (string)module.Attribute("id"), module);
 		}
 		ViewModel(app).AttachContainerModel(app->container_);
-		UpdatePresetBrowser(app);
+		app->presetsChanged_ = true;
 	}
 
 	// A new document: no modules, a bank of 128 presets
 	public static void CSynthEditApp_OnFileNew(CSynthEditApp* app)
 	{
-		OpenDocument(app, "", "", false, Enumerable.Range(0, 128).Select(i => "Preset " + i).ToList(), new string[0]);
+		OpenDocument(app, "", "", false, Enumerable.Range(0, 128).Select(i => "Preset " + i).ToList(), new XElement[0]);
 	}
 
 	public static bool CSynthEditApp_OpenDocumentFile(CSynthEditApp* app, string fileName)
 	{
-		XElement document;
+		XElement document = null;
+		string error;
 		try {
 			document = XElement.Load(fileName);
+			error = document.Name == "Document" ? null : "not a SynthEdit document";
 		} catch (Exception e) when (e is IOException || e is XmlException) {
+			error = e.Message;
+		}
+		if (error != null) {
 			if (!app->quiet_) {
-				ViewModel(app).DeferredMessageBox("Could not open " + fileName + ": " + e.Message, 0);
+				ViewModel(app).DeferredMessageBox("Could not open " + fileName + ": " + error, 0);
 			}
 			return false;
 		}
 		OpenDocument(app, fileName, (string)document.Attribute("comment"), (bool)document.Attribute("playOnStartup"),
 			document.Elements("Preset").Select(p => (string)p.Attribute("name")).ToList(),
-			document.Elements("Module").Select(m => (string)m.Attribute("id")));
+			document.Elements("Module"));
 		return true;
 	}
 
@@ -157,7 +164,7 @@ public static unsafe partial class OtherModule
 			new XAttribute("comment", CSynthEditApp_GetOpenComment(app)),
 			new XAttribute("playOnStartup", app->playOnStartup_),
 			Presets(app).Select(p => new XElement("Preset", new XAttribute("name", p))),
-			CContainer_Children(app->container_).Select(m => new XElement("Module", new XAttribute("id", CDocOb_ModuleId((CDocOb*)m))))
+			CContainer_Children(app->container_).Select(m => CDocOb_Write((CDocOb*)m))
 		).Save(fileName);
 		SetManaged(ref app->fileName_, fileName);
 		return fileName;
@@ -183,16 +190,11 @@ public static unsafe partial class OtherModule
 		return Managed<List<string>>(app->presets_);
 	}
 
-	private static void UpdatePresetBrowser(CSynthEditApp* app)
-	{
-		ViewModel(app).UpdatePresetBrowser(Presets(app), app->currentPreset_);
-	}
-
 	public static void CSynthEditApp_setPreset(CSynthEditApp* app, int index)
 	{
 		if (index >= 0 && index < Presets(app).Count && index != app->currentPreset_) {
 			app->currentPreset_ = index;
-			UpdatePresetBrowser(app);
+			app->presetsChanged_ = true;
 		}
 	}
 
@@ -200,7 +202,16 @@ public static unsafe partial class OtherModule
 	{
 		if (index >= 0 && index < Presets(app).Count) {
 			Presets(app)[index] = name;
-			UpdatePresetBrowser(app);
+			app->presetsChanged_ = true;
+		}
+	}
+
+	// Sends the preset browser the presets and the current one, when they changed since the last tick
+	public static void CSynthEditApp_OnTimer(CSynthEditApp* app)
+	{
+		if (app->presetsChanged_) {
+			app->presetsChanged_ = false;
+			ViewModel(app).UpdatePresetBrowser(Presets(app), app->currentPreset_);
 		}
 	}
 
@@ -217,11 +228,22 @@ public static unsafe partial class OtherModule
 		}
 	}
 
-	// Adds a module of that id to the document and selects it
+	// A module's description: the XML in its .sem file, or null when that is missing or not such XML (a plugin binary)
+	private static XElement ModuleDescription(CSynthEditApp* app, string moduleId)
+	{
+		try {
+			XElement description = XElement.Load(Path.Combine(CSynthEditApp_getDefaultPath(app, "sem"), moduleId + ".sem"));
+			return description.Name == "Module" ? description : null;
+		} catch (Exception e) when (e is IOException || e is XmlException) {
+			return null;
+		}
+	}
+
+	// Adds a module of that id to the document, as its description makes it, and selects it
 	public static void CSynthEditApp_InsertModule(CSynthEditApp* app, IntPtr frame, string moduleId, Point point, double dpiX, double dpiY)
 	{
 		if (app->container_ != null) {
-			CContainer_InsertModule(app->container_, moduleId);
+			CContainer_InsertModule(app->container_, moduleId, ModuleDescription(app, moduleId));
 			ViewModel(app).MainWindow().UpdateEditMenus(true);
 		}
 	}
@@ -353,7 +375,6 @@ public static unsafe partial class OtherModule
 	public static void CSynthEditApp_DocumentProperties(CSynthEditApp* app) { }
 	public static void CSynthEditApp_AnalyseCancellation(CSynthEditApp* app) { }
 	public static void CSynthEditApp_SetAutoRender(CSynthEditApp* app, int sampleRate, int bitDepth, string samplesFolder) { }
-	public static void CSynthEditApp_OnTimer(CSynthEditApp* app) { }
 	public static void CSynthEditApp_ActivateFrameWindow(CSynthEditApp* app, IntPtr view) { }
 	public static void CSynthEditApp_ImportPrefab(CSynthEditApp* app, IntPtr frame) { }
 	public static void CSynthEditApp_EditUndo(CSynthEditApp* app, IntPtr frame) { }

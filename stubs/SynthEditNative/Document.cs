@@ -2,9 +2,13 @@
 // A container holds modules; a module has plugs and parameters. Each is a notifier, and
 // tells its view models of changes with SynthEdit's hints (8 deleted, 10 name, 11 selected,
 // 12 enum list, 24 parameters, 29 plugs, 57 default value; on a container 1 child added,
-// 2 child removed). No DSP, no real module types.
+// 2 child removed). No DSP, no real module types: a module's plugs and parameters come from
+// its description, the XML of a .sem file or of a saved document's <Module> element.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
 using SynthEditCli;
 
 public enum ParameterFieldType
@@ -138,6 +142,87 @@ public static unsafe partial class OtherModule
 		return parameter;
 	}
 
+	// Adds the plugs and parameters that a description holds:
+	// <Plug name default enumList visible />, <Parameter name datatype value hostControl private />
+	public static void CDocOb_Read(CDocOb* module, XElement description)
+	{
+		foreach (XElement plug in description.Elements("Plug")) {
+			CDocOb_AddPlug(module, (string)plug.Attribute("name") ?? "", (string)plug.Attribute("default") ?? "",
+				(string)plug.Attribute("enumList") ?? "", (bool?)plug.Attribute("visible") == true);
+		}
+		foreach (XElement element in description.Elements("Parameter")) {
+			PatchParameter_base* parameter = CDocOb_AddParameter(module, CDocOb_Parameters(module).Count, (int?)element.Attribute("datatype") ?? 0);
+			Dictionary<ParameterFieldType, byte[]> fields = Managed<Dictionary<ParameterFieldType, byte[]>>(parameter->fields_);
+			fields[ParameterFieldType.eName] = Encoding.Unicode.GetBytes((string)element.Attribute("name") ?? "");
+			fields[ParameterFieldType.eFlagIsHostControl] = BitConverter.GetBytes((bool?)element.Attribute("hostControl") == true);
+			fields[ParameterFieldType.ePrivate] = BitConverter.GetBytes((bool?)element.Attribute("private") == true);
+			fields[ParameterFieldType.ePinValue] = ValueBytes(parameter->datatype_, element.Attribute("value"));
+		}
+	}
+
+	// The module's description, with its plugs' default values and its parameters' values as they are now
+	public static XElement CDocOb_Write(CDocOb* module)
+	{
+		return new XElement("Module", new XAttribute("id", CDocOb_ModuleId(module)),
+			CDocOb_Plugs(module).Select(p => PlugElement((IPlug*)p)),
+			CDocOb_Parameters(module).Select(p => ParameterElement((PatchParameter_base*)p)));
+	}
+
+	private static XElement PlugElement(IPlug* plug)
+	{
+		return new XElement("Plug", new XAttribute("name", IPlug_GetName(plug)), new XAttribute("default", IPlug_GetDefault(plug)),
+			new XAttribute("enumList", IPlug_GetEnumList(plug)), new XAttribute("visible", plug->isVisibleInPropertiesPane_));
+	}
+
+	private static XElement ParameterElement(PatchParameter_base* parameter)
+	{
+		byte[] value = Field(parameter, ParameterFieldType.ePinValue);
+		return new XElement("Parameter",
+			new XAttribute("name", Encoding.Unicode.GetString(Field(parameter, ParameterFieldType.eName))),
+			new XAttribute("datatype", parameter->datatype_),
+			value.Length == 0 ? null : new XAttribute("value", ValueText(parameter->datatype_, value)),
+			new XAttribute("hostControl", Field(parameter, ParameterFieldType.eFlagIsHostControl).Any(b => b != 0)),
+			new XAttribute("private", Field(parameter, ParameterFieldType.ePrivate).Any(b => b != 0)));
+	}
+
+	// A field's bytes, none when it was never set
+	private static byte[] Field(PatchParameter_base* parameter, ParameterFieldType field)
+	{
+		Managed<Dictionary<ParameterFieldType, byte[]>>(parameter->fields_).TryGetValue(field, out byte[] value);
+		return value ?? new byte[0];
+	}
+
+	// A value as ParameterViewModel reads it by datatype: 1 and 12 text, 3 and 6 double, 4 bool, 8 int
+	private static byte[] ValueBytes(int datatype, XAttribute value)
+	{
+		switch (datatype) {
+		case 3:
+		case 6:
+			return BitConverter.GetBytes((double?)value ?? 0);
+		case 4:
+			return BitConverter.GetBytes((bool?)value == true);
+		case 8:
+			return BitConverter.GetBytes((int?)value ?? 0);
+		default:
+			return Encoding.Unicode.GetBytes((string)value ?? "");
+		}
+	}
+
+	private static object ValueText(int datatype, byte[] value)
+	{
+		switch (datatype) {
+		case 3:
+		case 6:
+			return BitConverter.ToDouble(value, 0);
+		case 4:
+			return BitConverter.ToBoolean(value, 0);
+		case 8:
+			return BitConverter.ToInt32(value, 0);
+		default:
+			return Encoding.Unicode.GetString(value);
+		}
+	}
+
 	public static CContainer* CContainer_Construct(CContainer* container)
 	{
 		CDocOb_Construct(&container->docOb_, "Container", 0);
@@ -161,18 +246,21 @@ public static unsafe partial class OtherModule
 		return Managed<List<IntPtr>>(container->children_);
 	}
 
-	// Adds a module quietly, as a document being loaded does
-	public static CDocOb* CContainer_AddChild(CContainer* container, string moduleId)
+	// Adds a module quietly, as a document being loaded does, with what its description (or null) holds
+	public static CDocOb* CContainer_AddChild(CContainer* container, string moduleId, XElement description)
 	{
 		CDocOb* module = CDocOb_Construct(New<CDocOb>(), moduleId, ++container->lastHandle_);
+		if (description != null) {
+			CDocOb_Read(module, description);
+		}
 		CContainer_Children(container).Add((IntPtr)module);
 		return module;
 	}
 
 	// Adds a module and tells the container (1, child added), then selects it (11)
-	public static CDocOb* CContainer_InsertModule(CContainer* container, string moduleId)
+	public static CDocOb* CContainer_InsertModule(CContainer* container, string moduleId, XElement description)
 	{
-		CDocOb* module = CContainer_AddChild(container, moduleId);
+		CDocOb* module = CContainer_AddChild(container, moduleId, description);
 		Notifier_Notify(&container->docOb_.notifier_, 1, module);
 		container->selected_ = module;
 		Notifier_Notify(&module->notifier_, 11, null);

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
+using SynthEditCli;
+using SynthEditWpf;
 using Xunit;
 
 public class ApplicationViewModelTests
@@ -39,9 +42,11 @@ public class ApplicationViewModelTests
 		Assert.True(app.OpenDocumentFile(first));
 		Assert.Equal(second, app.SaveAs(second));
 		app.OnFileNew();
+		app.OnTimer();
 		Assert.Equal("", app.GetFileName());
 		Assert.Equal(128, presets.Count);
 		Assert.True(app.OpenDocumentFile(second));
+		app.OnTimer();
 
 		Assert.Equal(second, app.GetFileName());
 		Assert.Equal("Play me", app.GetOpenComment());
@@ -52,14 +57,54 @@ public class ApplicationViewModelTests
 	}
 
 	[Fact]
-	public void OpeningAMissingFileFailsWithAMessageNamingIt()
+	public void ModuleMadeFromItsSemDescriptionKeepsItsEditsThroughSaveAndOpen()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		string current = Directory.GetCurrentDirectory();
+		Directory.CreateDirectory(folder);
+		Directory.SetCurrentDirectory(folder); // Mono's CommonDocuments is "": the modules folder is under the current one
+		try {
+			string sem = Path.Combine(app.getDefaultPath("sem"), "Delay2.sem");
+			Directory.CreateDirectory(app.getDefaultPath("sem"));
+			File.WriteAllText(sem, "<Module><Plug name=\"Shape\" default=\"Saw\" enumList=\"Sine,Saw,Square\" visible=\"true\" /><Plug name=\"Signal Out\" />"
+				+ "<Parameter name=\"Gain\" datatype=\"3\" value=\"0.5\" hostControl=\"true\" private=\"false\" /></Module>");
+
+			app.ReplaceModule(-1, "Delay2");
+			PlugViewModel shape = Assert.Single(window.Shown.Plugs, PropertiesPaneHelper.FilterPropertyPlugs);
+			ParameterViewModel gain = Assert.Single(window.Shown.Parameters, PropertiesPaneHelper.FilterParameters);
+			Assert.Equal(new[] { "Shape", "Saw", "Gain" }, new[] { shape.Name, shape.DefaultValue, gain.Name });
+			Assert.Equal(0.5, gain.ValueDouble);
+			shape.DefaultValue = "Square";
+			gain.ValueDouble = 0.25;
+			Assert.Equal("saved.synthedit", app.SaveAs("saved.synthedit"));
+			File.Delete(sem);
+			Assert.True(app.OpenDocumentFile("saved.synthedit"));
+
+			CugViewModel module = (CugViewModel)Assert.Single(Document().children_);
+			Assert.Equal(new[] { "Shape", "Signal Out" }, module.Plugs.Select(p => p.Name));
+			Assert.Equal("Square", module.Plugs[0].DefaultValue);
+			Assert.False(module.Plugs[1].isVisibleInPropertiesPane);
+			Assert.Equal(0.25, Assert.Single(module.Parameters, PropertiesPaneHelper.FilterParameters).ValueDouble);
+		} finally {
+			Directory.SetCurrentDirectory(current);
+			Directory.Delete(folder, true);
+		}
+	}
+
+	[Fact]
+	public void OpeningAMissingOrForeignFileFailsWithAMessageNamingIt()
 	{
 		string missing = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "missing.synthedit");
+		string foreign = Path.GetTempFileName();
+		File.WriteAllText(foreign, "<settings><a/></settings>");
 		string message = null;
 		app.DoDeferredMessageBox += (sender, e) => message = e.text;
 
 		Assert.False(app.OpenDocumentFile(missing));
 		Assert.Contains(missing, message);
+		Assert.False(app.OpenDocumentFile(foreign));
+		Assert.Contains(foreign, message);
+		File.Delete(foreign);
 	}
 
 	[Fact]
@@ -76,10 +121,16 @@ public class ApplicationViewModelTests
 	}
 
 	[Fact]
-	public void RenamedPresetComesBackWithTheCurrentIndex()
+	public void PresetsReachTheBrowserOnTheTimerWithRenamesAndTheCurrentIndex()
 	{
+		Assert.Null(presets);
+		app.OnTimer();
+		Assert.Equal(128, presets.Count);
+		Assert.Equal(0, currentPreset);
+
 		app.setPreset(2);
 		app.setPresetName(2, "Lead");
+		app.OnTimer();
 
 		Assert.Equal("Lead", presets[2]);
 		Assert.Equal(2, currentPreset);

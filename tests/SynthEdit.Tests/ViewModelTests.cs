@@ -101,7 +101,7 @@ public unsafe class ViewModelTests
 		CContainer* container = OtherModule.CContainer_Construct(OtherModule.New<CContainer>());
 		var viewModel = new ContainerViewModel(container);
 
-		CDocOb* module = OtherModule.CContainer_InsertModule(container, "SE Oscillator");
+		CDocOb* module = OtherModule.CContainer_InsertModule(container, "SE Oscillator", null);
 		var child = (CugViewModel)Assert.Single(viewModel.children_);
 		Assert.Same(child, window.Shown);
 
