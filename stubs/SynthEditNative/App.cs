@@ -114,15 +114,8 @@ public static unsafe partial class OtherModule
 
 	public static bool CSynthEditApp_OpenDocumentFile(CSynthEditApp* app, string fileName)
 	{
-		XElement document = null;
-		string error;
-		try {
-			document = XElement.Load(fileName);
-			error = document.Name == "Document" ? null : "not a SynthEdit document";
-		} catch (Exception e) when (e is IOException || e is XmlException) {
-			error = e.Message;
-		}
-		if (error != null) {
+		XElement document = Load(fileName, "Document", out string error);
+		if (document == null) {
 			if (!app->quiet_) {
 				ViewModel(app).DeferredMessageBox("Could not open " + fileName + ": " + error, 0);
 			}
@@ -228,15 +221,23 @@ public static unsafe partial class OtherModule
 		}
 	}
 
+	// The XML in a file whose root is that element; null, with the reason, when it is unreadable or something else
+	private static XElement Load(string fileName, string root, out string error)
+	{
+		try {
+			XElement element = XElement.Load(fileName);
+			error = element.Name == root ? null : "not a SynthEdit " + root.ToLowerInvariant();
+			return error == null ? element : null;
+		} catch (Exception e) when (e is IOException || e is XmlException) {
+			error = e.Message;
+			return null;
+		}
+	}
+
 	// A module's description: the XML in its .sem file, or null when that is missing or not such XML (a plugin binary)
 	private static XElement ModuleDescription(CSynthEditApp* app, string moduleId)
 	{
-		try {
-			XElement description = XElement.Load(Path.Combine(CSynthEditApp_getDefaultPath(app, "sem"), moduleId + ".sem"));
-			return description.Name == "Module" ? description : null;
-		} catch (Exception e) when (e is IOException || e is XmlException) {
-			return null;
-		}
+		return Load(Path.Combine(CSynthEditApp_getDefaultPath(app, "sem"), moduleId + ".sem"), "Module", out _);
 	}
 
 	// Adds a module of that id to the document, as its description makes it, and selects it

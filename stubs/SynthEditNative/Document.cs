@@ -337,10 +337,7 @@ public static unsafe partial class OtherModule
 	// Copies at most size bytes of the field into data; returns the field's whole size
 	public static int PatchParameter_base_GetField(PatchParameter_base* parameter, ParameterFieldType field, void* data, int size)
 	{
-		Managed<Dictionary<ParameterFieldType, byte[]>>(parameter->fields_).TryGetValue(field, out byte[] value);
-		if (value is null) {
-			return 0;
-		}
+		byte[] value = Field(parameter, field);
 		for (int i = 0; i < size && i < value.Length; i++) {
 			((byte*)data)[i] = value[i];
 		}
