@@ -137,7 +137,7 @@ public partial class CugViewModel : DocObViewModel
 
 	public void ShuffleParametersDown(int parameterIndex)
 	{
-		foreach (ParameterViewModel p in this.Parameters_) {
+		foreach (ParameterViewModel p in this.Parameters) {
 			if (p.VstParameterIndex >= parameterIndex) {
 				p.VstParameterIndex -= 1;
 			}
@@ -147,7 +147,7 @@ public partial class CugViewModel : DocObViewModel
 
 	public void ShuffleParametersUp(int parameterIndex)
 	{
-		foreach (ParameterViewModel p in this.Parameters_) {
+		foreach (ParameterViewModel p in this.Parameters) {
 			if (p.VstParameterIndex >= parameterIndex) {
 				p.VstParameterIndex += 1;
 			}
@@ -164,7 +164,7 @@ public partial class CugViewModel : DocObViewModel
 				return 0;
 			return a.VstParameterIndex < b.VstParameterIndex ? -1 : 1;
 		}
-		this.Parameters_.Sort(comparison);
+		this.Parameters.Sort(comparison);
 		foreach (ParameterViewModel p in this.Parameters_) {
 			if (p.VstParameterIndex > -1000) {
 				// if not a preset parameter

@@ -50,7 +50,7 @@ public unsafe class ViewModelTests
 			OtherModule.CDocOb_AddParameter(module, i, 3);
 		}
 		var cug = new CugViewModel(module);
-		ParameterViewModel[] p = cug.Parameters.ToArray();
+		ParameterViewModel[] p = new CugViewModel(module).Parameters.ToArray();
 		p[0].VstParameterIndex = 5;
 		p[1].VstParameterIndex = 2;
 		p[1].SetFieldBool(ParameterFieldType.ePrivate, true);
@@ -60,8 +60,10 @@ public unsafe class ViewModelTests
 		cug.IndexParameters(0);
 		Assert.Equal(new[] { 1, -1, -1000, 0 }, p.Select(x => x.VstParameterIndex));
 
+		cug.RefreshParameters();
 		cug.ShuffleParametersUp(0);
 		Assert.Equal(new[] { 2, -1, -1000, 1 }, p.Select(x => x.VstParameterIndex));
+		cug.RefreshParameters();
 		cug.ShuffleParametersDown(2);
 		Assert.Equal(new[] { 1, -1, -1000, 1 }, p.Select(x => x.VstParameterIndex));
 	}
