@@ -87,7 +87,7 @@ namespace Elsavex.Application
             Settings = new ApplicationSettings();
             Settings = (ApplicationSettings)ApplicationSettings.Load();
 
-            UpadateRecentFilesMenu();
+            UpdateRecentFilesMenu();
 
             //...restore window location
             this.Top = Settings.WindowTop;
@@ -644,13 +644,13 @@ namespace Elsavex.Application
             if (Settings.recentFiles.Count > maxRecentFiles)
                 Settings.recentFiles.RemoveAt(0);
 
-            UpadateRecentFilesMenu();
+            UpdateRecentFilesMenu();
 
             SHAddToRecentDocs(3, filename);
         }
 
         // Needs call each time a file gets opened
-        private void UpadateRecentFilesMenu()
+        private void UpdateRecentFilesMenu()
         {
             // Grab and init the recent-files menu
             MenuItem menuFile = (MenuItem)this.mainMenu.Items[0];

@@ -15,10 +15,10 @@ public class ModuleEventArgs : EventArgs
 
 public class MessageBoxEventArgs : EventArgs
 {
-	public MessageBoxEventArgs(string t, int f)
+	public MessageBoxEventArgs(string text, int flags)
 	{
-		this.text = t;
-		this.flags = f;
+		this.text = text;
+		this.flags = flags;
 	}
 
 	public string text;
@@ -541,9 +541,9 @@ public class ApplicationViewModel : NotifiableManaged, System.ComponentModel.INo
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected override void Dispose(bool A_0)
+	protected override void Dispose(bool disposing)
 	{
-		base.Dispose(A_0);
+		base.Dispose(disposing);
 	}
 }
 

@@ -56,17 +56,17 @@ public partial class ContainerViewModel : CugViewModel
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected override void Dispose(bool A_0)
+	protected override void Dispose(bool disposing)
 	{
 		try {
-			if (A_0) {
+			if (disposing) {
 				foreach (DocObViewModel c in this.children_) {
 					if (c is not null) { c.Dispose(); }
 				}
 				GC.KeepAlive(this);
 			}
 		} finally {
-			base.Dispose(A_0);
+			base.Dispose(disposing);
 		}
 	}
 

@@ -10,7 +10,7 @@ public partial class CugViewModel : DocObViewModel
 
 	public List<SynthEditCli.ParameterViewModel> Parameters_;
 
-	unsafe public CugViewModel(CDocOb* u) : base(u)
+	unsafe public CugViewModel(CDocOb* docObject) : base(docObject)
 	{
 		bool constructed = false;
 		try {
@@ -26,10 +26,10 @@ public partial class CugViewModel : DocObViewModel
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected override void Dispose(bool A_0)
+	protected override void Dispose(bool disposing)
 	{
 		try {
-			if (A_0) {
+			if (disposing) {
 				if (this.Parameters_ is not null) {
 					foreach (ParameterViewModel p in this.Parameters_) {
 						if (p is not null) {
@@ -47,7 +47,7 @@ public partial class CugViewModel : DocObViewModel
 				GC.KeepAlive(this);
 			}
 		} finally {
-			base.Dispose(A_0);
+			base.Dispose(disposing);
 		}
 	}
 

@@ -106,14 +106,14 @@ namespace SynthEditCli
 
 		// from IDisposable
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose(bool A_0)
+		protected override void Dispose(bool disposing)
 		{
 			try {
-				if (A_0) {
+				if (disposing) {
 					this.ReleasePlug();
 				}
 			} finally {
-				base.Dispose(A_0);
+				base.Dispose(disposing);
 			}
 		}
 
