@@ -85,7 +85,7 @@ namespace Elsavex.Application
             InitializeComponent();
 
             Settings = new ApplicationSettings();
-            Settings = (ApplicationSettings)ApplicationSettings.Load();
+            Settings = ApplicationSettings.Load();
 
             UpdateRecentFilesMenu();
 
@@ -279,7 +279,7 @@ namespace Elsavex.Application
                             }
                         }
                     }
-                    catch (IOException ex)
+                    catch (IOException)
                     {
                     }
 
@@ -756,7 +756,7 @@ namespace Elsavex.Application
             IntPtr frameW = CurrentFrame();
             if (frameW != IntPtr.Zero)
             {
-                applicationViewModel.InsertModule(frameW, uniqueid, new Point(-1, -1), (double)1.0, (double)1.0);
+                applicationViewModel.InsertModule(frameW, uniqueid, new Point(-1, -1), 1.0, 1.0);
             }
         }
 
@@ -956,20 +956,20 @@ namespace Elsavex.Application
 
         public String UndoMenuText
         {
-            get { return (String)GetValue(UndoMenuTextProperty); ; }
+            get { return (String)GetValue(UndoMenuTextProperty); }
             set { SetValue(UndoMenuTextProperty, value); }
         }
 
         public String RedoMenuText
         {
-            get { return (String)GetValue(RedoMenuTextProperty); ; }
+            get { return (String)GetValue(RedoMenuTextProperty); }
             set { SetValue(RedoMenuTextProperty, value); }
         }
 
         public bool SnapEnabled
         {
             get { return (bool)GetValue(SnapEnabledProperty); }
-            set { SetValue(SnapEnabledProperty, value); ; applicationViewModel.SetSnapEnabled(value); }
+            set { SetValue(SnapEnabledProperty, value); applicationViewModel.SetSnapEnabled(value); }
         }
 
         public void UpdateUndoMenus(bool p_CanUndo, bool p_CanRedo, String undo_description, String redo_description)
@@ -1168,7 +1168,7 @@ namespace Elsavex.Application
                     PresetList.SelectedIndex = handle;
                     e.Handled = true;
                 }
-                Keyboard.ClearFocus(); ;
+                Keyboard.ClearFocus();
             }
         }
 

@@ -84,7 +84,7 @@ public class ApplicationViewModel : NotifiableManaged, System.ComponentModel.INo
 	{
 		MessageBoxEventArgs e = new MessageBoxEventArgs(msg, flags);
 		MessageBoxEventHandler handler = this.DoDeferredMessageBox;
-		if (((object)(handler)) is not null) {
+		if (handler is not null) {
 			handler(this, e);
 		}
 	}
@@ -158,9 +158,8 @@ public class ApplicationViewModel : NotifiableManaged, System.ComponentModel.INo
 	unsafe virtual public HWND__* MainWindowhandle()
 	{
 		IntPtr h = this.mainWindow_.MainWindowHandle();
-		void* ptr = h.ToPointer();
 		GC.KeepAlive(this);
-		return ((HWND__*)ptr);
+		return (HWND__*)h;
 	}
 
 	unsafe public void NotifyAllViewsWpf(void* pSender, int lHint, void* pHint)
@@ -192,7 +191,7 @@ public class ApplicationViewModel : NotifiableManaged, System.ComponentModel.INo
 	public void NotifyViews(EventArgs e)
 	{
 		EventHandler handler = this.DoNotifyViewsEvent;
-		if (((object)(handler)) is not null) {
+		if (handler is not null) {
 			handler(this, e);
 		}
 	}

@@ -45,9 +45,8 @@ public partial class ContainerViewModel : CugViewModel
 	public unsafe void DeleteChild(DocObViewModel child)
 	{
 		this.children_.Remove(child);
-		DocObViewModel temp = ((DocObViewModel)null);
-		if (this.docobLookup_.TryGetValue(((IntPtr)(void*)child.docObject_), out temp)) {
-			this.docobLookup_.Remove(((IntPtr)(void*)child.docObject_));
+		if (this.docobLookup_.TryGetValue((IntPtr)child.docObject_, out _)) {
+			this.docobLookup_.Remove((IntPtr)child.docObject_);
 		}
 		if (child is not null) {
 			child.Dispose();

@@ -56,7 +56,7 @@ public partial class CugViewModel : DocObViewModel
 			if (this.Parameters_ is null) {
 				this.RebuildParameterCache();
 			}
-			return (this.Parameters_);
+			return this.Parameters_;
 		}
 	}
 
@@ -126,10 +126,6 @@ public partial class CugViewModel : DocObViewModel
 				if (p is not null) {
 					p.Dispose();
 				}
-			}
-			System.IDisposable disposable = this.Parameters_ as System.IDisposable;
-			if (disposable is not null) {
-				disposable.Dispose();
 			}
 			this.Parameters_ = null;
 		}

@@ -18,7 +18,7 @@ public abstract partial class NotifiableManaged : IDisposable
 			constructed = true;
 		} finally {
 			if (!constructed) {
-				OtherModule.delete((void*)memory, 40UL);
+				OtherModule.delete(memory, 40UL);
 			}
 		}
 		notifyHelper_ = helper;
@@ -28,7 +28,7 @@ public abstract partial class NotifiableManaged : IDisposable
 	{
 		if (lHint == 8) {
 			// We have been deleted
-			OtherModule.Notifier_RemoveNotifiable(sender, ((Notifiable*)(this.notifyHelper_)));
+			OtherModule.Notifier_RemoveNotifiable(sender, (Notifiable*)this.notifyHelper_);
 		}
 		GC.KeepAlive(this);
 	}
@@ -46,7 +46,7 @@ public abstract partial class NotifiableManaged : IDisposable
 	{
 		if (this.notifyHelper_ != null) {
 			OtherModule.NotifiableHelper_Destruct(this.notifyHelper_);
-			OtherModule.delete((void*)this.notifyHelper_, 40UL);
+			OtherModule.delete(this.notifyHelper_, 40UL);
 			this.notifyHelper_ = null;
 		}
 		GC.KeepAlive(this);

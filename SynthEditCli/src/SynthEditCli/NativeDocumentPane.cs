@@ -110,7 +110,7 @@ namespace SynthEditCli
         {
             get
             {
-              return (IKeyboardInputSink)this;
+              return this;
             }
         }
 

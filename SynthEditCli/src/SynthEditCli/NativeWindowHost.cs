@@ -17,13 +17,13 @@ namespace SynthEditCli
                 w = 40000;
             else
                 w = (int)availableSize.Width;
-            result.Width = (double)w;
+            result.Width = w;
 
             if (Double.IsInfinity(availableSize.Height))
                 h = 40000;
             else
                 h = (int)availableSize.Height;
-            result.Height = (double)h;
+            result.Height = h;
 
             GC.KeepAlive(this);
             return result;
